@@ -1,6 +1,7 @@
 // Stand-in for the IP-Symcon server, which is not rebuilt here: a small JSON-RPC endpoint at
 // http://127.0.0.1:PORT/api/ behind a Basic login (wrong login: 401). Start: mono IpsServer.exe PORT USER PASSWORD
-// It prints each call it takes and answers SetValueFloat(id, value) with true; any other method gets an error.
+// It prints each call it takes and answers SetValueFloat(id, value) with true, recording each as a change, and
+// IPS_GetSnapshotChanges(timeStamp) with the changes after that time stamp; any other method gets an error.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -17,7 +18,7 @@ namespace IpsServer
         static void Main(string[] args)
         {
             string login = "Basic " + Convert.ToBase64String(Encoding.Default.GetBytes(args[1] + ":" + args[2]));
-            var values = new Dictionary<int, object>();
+            var changes = new List<Dictionary<string, object>>();
             var js = new JavaScriptSerializer();
             var listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + args[0] + "/api/");
@@ -42,9 +43,11 @@ namespace IpsServer
                 var answer = new Dictionary<string, object> { { "jsonrpc", "2.0" }, { "id", call["id"] } };
                 if (method == "SetValueFloat")
                 {
-                    values[(int)parameters[0]] = parameters[1];
+                    changes.Add(new Dictionary<string, object> { { "Message", 10603 }, { "SenderID", parameters[0] }, { "TimeStamp", changes.Count + 1 }, { "Data", parameters[1] } });
                     answer["result"] = true;
                 }
+                else if (method == "IPS_GetSnapshotChanges")
+                    answer["result"] = changes.Where(change => (int)change["TimeStamp"] > (int)parameters[0]).ToArray();
                 else
                     answer["error"] = new Dictionary<string, object> { { "code", -32601 }, { "message", "Method not found" } };
 
