@@ -50,7 +50,7 @@ namespace DHTLogger.Tests
             using (var logger = new MonoProcess("DHTLogger.exe", ""))
             {
                 Assert.True(logger.Process.WaitForExit(20000));
-                logger.Process.WaitForExit();
+                logger.Process.WaitForExit();   // wartet, bis die Ausgabe ganz gelesen ist
                 Assert.StartsWith("Usage: mono DHTLogger.exe [PIN]", logger.Output);
             }
         }

@@ -11,43 +11,39 @@ namespace DHTLogger
     {
         private static void ReadDHT22()
         {
-            var driver = GpioConnectionSettings.DefaultDriver;
-
-            using (var pin = driver.InOut(_measurePin))
-            using (var dhtConnection = new Dht22Connection(pin))
-                ReadDHT(dhtConnection);
+            ReadDHT(pin => new Dht22Connection(pin));
         }
 
         private static void ReadDHT11()
         {
-            var driver = GpioConnectionSettings.DefaultDriver;
-
-            using (var pin = driver.InOut(_measurePin))
-            using (var dhtConnection = new Dht11Connection(pin))
-                ReadDHT(dhtConnection);
+            ReadDHT(pin => new Dht11Connection(pin));
         }
 
         // Endlos alle 2 Sekunden lesen, den letzten gültigen Wert für den Timer merken
-        private static void ReadDHT(DhtConnection dhtConnection)
+        private static void ReadDHT(Func<GpioInputOutputBinaryPin, DhtConnection> connect)
         {
-            while (true)
-            {
-                DhtData data = dhtConnection.GetData();
+            var driver = GpioConnectionSettings.DefaultDriver;
 
-                if (data != null)
+            using (var pin = driver.InOut(_measurePin))
+            using (var dhtConnection = connect(pin))
+                while (true)
                 {
-                    _strTempValue     = data.Temperature.DegreesCelsius.ToString();
-                    _strHumidityValue = data.RelativeHumidity.Percent.ToString();
-                    Console.WriteLine(_strDHT + ": Temperature " + _strTempValue + " C, Humidity " + _strHumidityValue + " %");
-                }
-                else
-                {
-                    _iErrCount++;
-                    Console.WriteLine(_strDHT + ": Read error, count " + _iErrCount);
-                }
+                    DhtData data = dhtConnection.GetData();
 
-                Thread.Sleep(2000);
-            }
+                    if (data != null)
+                    {
+                        _strTempValue     = data.Temperature.DegreesCelsius.ToString();
+                        _strHumidityValue = data.RelativeHumidity.Percent.ToString();
+                        Console.WriteLine(_strDHT + ": Temperature " + _strTempValue + " C, Humidity " + _strHumidityValue + " %");
+                    }
+                    else
+                    {
+                        _iErrCount++;
+                        Console.WriteLine(_strDHT + ": Read error, count " + _iErrCount);
+                    }
+
+                    Thread.Sleep(2000);
+                }
         }
     }
 }
