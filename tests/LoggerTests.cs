@@ -45,6 +45,18 @@ namespace DHTLogger.Tests
         }
 
         [Fact]
+        public void IpsErrorForTemperatureStillSendsHumidity()
+        {
+            string port;
+            using (var ips = MonoProcess.StartIps(out port))
+            using (var logger = new MonoProcess("DHTLogger.exe", "P1Pin7 DHT22 127.0.0.1 " + port + " user@user pw 42514 99999"))
+            {
+                Assert.True(ips.WaitFor("SetValueFloat(42514,99.0)", 30), ips.Output + logger.Output);
+                Assert.True(logger.WaitFor("Return IPS_Request: \nReturn IPS_Request: True", 10), logger.Output);
+            }
+        }
+
+        [Fact]
         public void WrongArgumentCountPrintsUsage()
         {
             using (var logger = new MonoProcess("DHTLogger.exe", ""))

@@ -1,6 +1,7 @@
 // Stand-in for the IP-Symcon server, which is not rebuilt here: a small JSON-RPC endpoint at
 // http://127.0.0.1:PORT/api/ behind a Basic login (wrong login: 401). Start: mono IpsServer.exe PORT USER PASSWORD
-// It prints each call it takes and answers SetValueFloat(id, value) with true, recording each as a change, and
+// It prints each call it takes and answers SetValueFloat(id, value) with true, recording each as a change (an id
+// outside 10000..59999 gets an error, as for a variable that does not exist), and
 // IPS_GetSnapshotChanges(timeStamp) with the changes after that time stamp; any other method gets an error.
 using System;
 using System.Collections.Generic;
@@ -41,11 +42,13 @@ namespace IpsServer
                 Console.WriteLine(method + "(" + string.Join(",", parameters.Select(p => Convert.ToString(p, CultureInfo.InvariantCulture))) + ")");
 
                 var answer = new Dictionary<string, object> { { "jsonrpc", "2.0" }, { "id", call["id"] } };
-                if (method == "SetValueFloat")
+                if (method == "SetValueFloat" && (int)parameters[0] >= 10000 && (int)parameters[0] <= 59999)
                 {
                     changes.Add(new Dictionary<string, object> { { "Message", 10603 }, { "SenderID", parameters[0] }, { "TimeStamp", changes.Count + 1 }, { "Data", parameters[1] } });
                     answer["result"] = true;
                 }
+                else if (method == "SetValueFloat")
+                    answer["error"] = new Dictionary<string, object> { { "code", -32603 }, { "message", "Variable #" + parameters[0] + " existiert nicht" } };
                 else if (method == "IPS_GetSnapshotChanges")
                     answer["result"] = changes.Where(change => (int)change["TimeStamp"] > (int)parameters[0]).ToArray();
                 else

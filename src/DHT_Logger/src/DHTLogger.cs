@@ -78,8 +78,8 @@ namespace DHTLogger
                 strVal_Humid = _strHumidityValue;
 
             IPS_JSONRPC ips = new IPS_JSONRPC();
-            Console.WriteLine("Return IPS_Request: " + ips.IPS_Request(_IPSIP, _IPSPORT, _IPSUser, _IPSPass, "SetValueFloat", _strIdTemp + "," + strVal_Temp, false).ToString());
-            Console.WriteLine("Return IPS_Request: " + ips.IPS_Request(_IPSIP, _IPSPORT, _IPSUser, _IPSPass, "SetValueFloat", _strIdHumidity + "," + strVal_Humid, false).ToString());
+            Console.WriteLine("Return IPS_Request: " + ips.IPS_Request(_IPSIP, _IPSPORT, _IPSUser, _IPSPass, "SetValueFloat", _strIdTemp + "," + strVal_Temp, false));
+            Console.WriteLine("Return IPS_Request: " + ips.IPS_Request(_IPSIP, _IPSPORT, _IPSUser, _IPSPass, "SetValueFloat", _strIdHumidity + "," + strVal_Humid, false));
         }
 
         private static void PrintUsage()
